@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+namespace Lanralin.Content
+{
+    /// <summary>
+    /// One map entity as a set of key/value strings; keys are unique, so a repeated key in the data
+    /// throws while loading.
+    /// </summary>
+    public class BspEntity
+    {
+        public Dictionary<string, string> data;
+
+        public BspEntity()
+        {
+            data = new Dictionary<string, string>();
+        }
+
+        /// <summary>
+        /// Expects "x y z" split by single spaces; float.Parse uses the current culture, so a
+        /// comma-decimal locale can misread the values.
+        /// </summary>
+        public Vector3 GetOrigin()
+        {
+            if (data.ContainsKey("origin"))
+            {
+                string origin = data["origin"];
+                string[] parts = origin.Split(' ');
+                float[] numbers = new float[3];
+                numbers[0] = float.Parse(parts[0]);
+                numbers[1] = float.Parse(parts[1]);
+                numbers[2] = float.Parse(parts[2]);
+                return new Vector3(numbers[0], numbers[1], numbers[2]);
+            }
+            return Vector3.Zero;
+        }
+
+        public string GetTarget()
+        {
+            if (data.ContainsKey("target"))
+            {
+                return data["target"];
+            }
+            return "";
+        }
+
+        public float GetIntensity()
+        {
+            if (data.ContainsKey("intensity"))
+            {
+                return float.Parse(data["intensity"]);
+            }
+            // An entity without an intensity key gets 10.
+            return 10;
+        }
+
+        public float GetAngle()
+        {
+            if (data.ContainsKey("angle"))
+            {
+                return float.Parse(data["angle"]);
+            }
+            // An entity without an angle key gets 45.
+            return 45;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+
+namespace Lanralin.Game
+{
+    /// <summary>
+    /// Enumeration for Game Modes.
+    /// </summary>
+    public enum gameMode : int
+    {
+        Arena = 0,
+        Maze  = 1,
+        Race  = 2,
+    }
+
+    /// <summary>
+    /// Enumeration for Positron Cameras.
+    /// </summary>
+    public enum positronCameras : int
+    {
+        Crashed = 0,
+        Default = 1,
+        FirstPerson = 2,
+        Max = 3,
+    }
+
+    /// <summary>
+    /// Enumeration for Menu States.
+    /// </summary>
+    public enum menuState : int
+    {
+        Start = 0,
+        Type  = 1,
+        Arena = 2,
+        Maze  = 3,
+        Race  = 4,
+    }
+}
