@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Lanralin.Content;
+using VertexPosition = Lanralin.Content.VertexPosition;
 
 namespace Lanralin.Engine
 {

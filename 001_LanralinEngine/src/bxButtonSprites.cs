@@ -5,6 +5,8 @@ using Microsoft.Xna.Framework.Input;
 
 namespace Lanralin.Engine
 {
+    public enum bxButtons { A, B, X, Y, LT, RT, LB, RB }
+
     /// <summary>
     /// Draws controller button icons cut from one sprite sheet, each icon a 512x512 cell.
     /// </summary>

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Lanralin.Content;
+using VertexPosition = Lanralin.Content.VertexPosition;
 namespace Lanralin.Engine{public class bxObjModel:bxRenderable{bool isLoaded=true;bxTexture texture;public bxObjModelContents contents;
 public VertexBuffer vertexBuffer,vertexShadowBuffer;public IndexBuffer indexBuffer;public Vector3 offset,position,direction;
 Matrix worldMatrix=Matrix.Identity;public float rotation,rotationX,rotationY,rotationZ;

@@ -3,7 +3,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using System.IO;
-namespace Lanralin.Engine{public abstract class bxRenderManager{public bxRendererType type;
+namespace Lanralin.Engine{public enum bxRendererType{forward,deferred,reach}
+public abstract class bxRenderManager{public bxRendererType type;
 protected bxFullScreenQuad fsQuad;protected bxFullScreenQuad3D fsQuad3D;public Texture2D txSpecular,txNormal;protected Texture2D txPixel;
 public bxPostProcess[] postProcessing;
 public Viewport[] viewports;
@@ -43,7 +44,10 @@ bxGame.spriteBatch.Begin(SpriteSortMode.Immediate,BlendState.AlphaBlend);bxGame.
 public void PostProcess(){
 // Only the bloom pass runs, even though postProcessing is an array.
 postProcessing[0].Process();
-}public virtual void DrawToScreen(){}
+}/// <summary>
+/// Draws the current post-process target over the whole back buffer.
+/// </summary>
+public virtual void DrawToScreen(){bxGame.spriteBatch.Begin(SpriteSortMode.Immediate,BlendState.Opaque);bxGame.spriteBatch.Draw(rtPostProcess[iPPindex],new Rectangle(0,0,screenWidth,screenHeight),Color.White);bxGame.spriteBatch.End();}
 public virtual void Render(int inScene,bxFPSCamera inCamera){}public virtual void RenderScene(int inScene,bxFPSCamera inCamera){}
 public virtual void SetCubemap(ref TextureCube txCubemap){}
 public void RenderParticles(bxFPSCamera inCamera){bxGame.particleManager.Render(inCamera);}

@@ -5,6 +5,15 @@ using Microsoft.Xna.Framework;
 namespace Lanralin.Engine
 {
     /// <summary>
+    /// Draw orders the engine itself registers screens at; Above lies over every screen of the
+    /// game.
+    /// </summary>
+    public static class Levels
+    {
+        public const int Above = 100;
+    }
+
+    /// <summary>
     /// Per-screen flags computed by UpdateScreens and read by Update and Draw.
     /// </summary>
     public class bxScreenStatus
@@ -20,6 +29,14 @@ namespace Lanralin.Engine
     /// </summary>
     public class bxScreenManager
     {
+        /// <summary>
+        /// Draw orders of screens that other screens look up by name.
+        /// </summary>
+        public enum ScreenIndex
+        {
+            HudDemo = 20,
+        }
+
         #region Fields
         private List<int> screenOrder = new List<int>();
         private List<int> screenUpdates = new List<int>();
@@ -99,7 +116,7 @@ namespace Lanralin.Engine
             }
         }
 
-        public void Add(bxScreen screen, int drawOrder, PlayerIndex? controllingPlayer)
+        public void Add(bxScreen screen, int drawOrder, PlayerIndex? controllingPlayer = null)
         {
             try
             {

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Media;
 
 using Lanralin.Content;
+using VertexPosition = Lanralin.Content.VertexPosition;
 
 namespace Lanralin.Engine
 {

@@ -33,5 +33,15 @@ namespace Lanralin.Game
         Arena = 2,
         Maze  = 3,
         Race  = 4,
+        ModeSelect = 5,
+        SpeedSelect = 6,
+        RacingSelect = 7,
+        SelectLevelArena = 8,
+        QuickSelect = 9,
+        ToughSelect = 10,
+        ExtremeSelect = 11,
+        BikeSelect = 12,
+        BikeSelectTough = 13,
+        BikeSelectExtreme = 14,
     }
 }

@@ -10,6 +10,7 @@ using Lanralin.Engine;
 using ProjectMercury;
 using ProjectMercury.Emitters;
 using ProjectMercury.Modifiers;
+using Range = ProjectMercury.Range;
 #endregion
 
 namespace Lanralin.Game
@@ -476,7 +477,7 @@ namespace Lanralin.Game
 
             switch (bxGame.renderManager.type)
             {
-                case bxRendererType.Deferred:
+                case bxRendererType.deferred:
                     {
                         bxDeferredRenderer.fxDeferredRenderBuffers.Parameters["p_mtx_World"].SetValue(world);
 
@@ -494,7 +495,7 @@ namespace Lanralin.Game
                         bxDeferredRenderer.fxDeferredRenderBuffers.Techniques[0].Passes[0].Apply();
                         break;
                     }
-                case bxRendererType.Forward:
+                case bxRendererType.forward:
                     {
                         bxForwardRenderer.fxRender.Parameters["p_mtx_WorldViewProjection"].SetValue(world*inCamera.viewMatrix*inCamera.projectionMatrix);
 

@@ -2,11 +2,11 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Lanralin.Engine;
 using ProjectMercury;
+using Range = ProjectMercury.Range;
 
 namespace Lanralin.Game
 {
@@ -56,7 +56,7 @@ namespace Lanralin.Game
 
             sceneID = bxGame.sceneManager.Add();
            
-            ((bxGame.renderManager.postProcessing[0] as bxPostProcessBloom).Settings = bxPostProcessBloomSettings.PresetSettings[6]);
+            (bxGame.renderManager.postProcessing[0] as bxPostProcessBloom).Settings = bxPostProcessBloomSettings.PresetSettings[6];
 
             bikes = new bxBike[3];
             for (int i = 0; i < 3; i++)
