@@ -123,12 +123,12 @@ namespace Lanralin.Engine
             vertexBuffer.SetData<VertexPositionNormalTextureTangentBinormal>(contents.vertexBuffers);
             // Lit geometry uses 16-bit indices, each relative to its batch's base vertex; the
             // shadow buffers use 32-bit indices.
-            indexBuffer = new IndexBuffer(bxGame.device, typeof(short), contents.indexBuffers.Length, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(bxGame.device, IndexElementSize.SixteenBits, contents.indexBuffers.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData<short>(contents.indexBuffers);
 
             vertexShadowBuffer = new VertexBuffer(bxGame.device, typeof(VertexPosition), contents.vertexShadowBuffer.Length, BufferUsage.WriteOnly);
             vertexShadowBuffer.SetData<VertexPosition>(contents.vertexShadowBuffer);
-            indexShadowBuffer = new IndexBuffer(bxGame.device, typeof(int), contents.indexShadowBuffer.Length, BufferUsage.WriteOnly);
+            indexShadowBuffer = new IndexBuffer(bxGame.device, IndexElementSize.ThirtyTwoBits, contents.indexShadowBuffer.Length, BufferUsage.WriteOnly);
             indexShadowBuffer.SetData<int>(contents.indexShadowBuffer);
         }
 

@@ -29,7 +29,7 @@ vertexBuffer.SetData<VertexPositionNormalTextureTangentBinormal>(contents.vertex
 vertexShadowBuffer.SetData<VertexPosition>(contents.vertexShadowBuffer);
 // The index buffer is declared as 16-bit and filled from ushort data, so a model can address at
 // most 65536 vertices.
-indexBuffer=new IndexBuffer(bxGame.device,typeof(short),contents.indexBuffer.Length,BufferUsage.WriteOnly);
+indexBuffer=new IndexBuffer(bxGame.device,IndexElementSize.SixteenBits,contents.indexBuffer.Length,BufferUsage.WriteOnly);
 indexBuffer.SetData<ushort>(contents.indexBuffer);
 texture=new bxTexture(filename);}
 /// <summary>
@@ -43,7 +43,7 @@ vertexBuffer=new VertexBuffer(bxGame.device,typeof(VertexPositionNormalTextureTa
 vertexShadowBuffer=new VertexBuffer(bxGame.device,typeof(VertexPosition),contents.vertexShadowBuffer.Length,BufferUsage.WriteOnly);
 vertexBuffer.SetData<VertexPositionNormalTextureTangentBinormal>(contents.vertexBuffer);
 vertexShadowBuffer.SetData<VertexPosition>(contents.vertexShadowBuffer);
-indexBuffer=new IndexBuffer(bxGame.device,typeof(short),contents.indexBuffer.Length,BufferUsage.WriteOnly);
+indexBuffer=new IndexBuffer(bxGame.device,IndexElementSize.SixteenBits,contents.indexBuffer.Length,BufferUsage.WriteOnly);
 indexBuffer.SetData<ushort>(contents.indexBuffer);
 texture=new bxTexture(inDiffuse,inNormal,inMaterial);}
 /// <summary>
@@ -55,7 +55,7 @@ vertexBuffer=new VertexBuffer(bxGame.device,typeof(VertexPositionNormalTextureTa
 vertexShadowBuffer=new VertexBuffer(bxGame.device,typeof(VertexPosition),contents.vertexShadowBuffer.Length,BufferUsage.WriteOnly);
 vertexBuffer.SetData<VertexPositionNormalTextureTangentBinormal>(contents.vertexBuffer);
 vertexShadowBuffer.SetData<VertexPosition>(contents.vertexShadowBuffer);
-indexBuffer=new IndexBuffer(bxGame.device,typeof(short),contents.indexBuffer.Length,BufferUsage.WriteOnly);
+indexBuffer=new IndexBuffer(bxGame.device,IndexElementSize.SixteenBits,contents.indexBuffer.Length,BufferUsage.WriteOnly);
 indexBuffer.SetData<ushort>(contents.indexBuffer);}
 /// <summary>
 /// Nothing is drawn while isLoaded is false; the field starts true and is set only to true here.
