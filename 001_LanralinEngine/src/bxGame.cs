@@ -114,6 +114,8 @@ namespace Lanralin.Engine
 
             // add game screens
             screenManager.Add(soundManager, Levels.Above, null); // sound manager
+            // Above every other screen, so that while open it stops their input.
+            screenManager.Add(console, Levels.Above + 1);
 
             base.Initialize();
         }

@@ -28,7 +28,7 @@ namespace Lanralin.Game
     /// </summary>
     public enum menuState : int
     {
-        Start = 0,
+        Start = 1,
         Type  = 1,
         Arena = 2,
         Maze  = 3,

@@ -49,8 +49,8 @@ namespace Lanralin.Game
                         fTimer += 1000.0f;
                     }
 
-                    // This check repeats on every update after 5000, so the logo screen is added
-                    // again each frame.
+                    // Once added, the logo screen (2) stops this screen's updates, so it is
+                    // added once.
                     if(fTimer > 5000.0f)
                         bxGame.screenManager.Add(new screenTelberelLogo(), 2);
                 break;

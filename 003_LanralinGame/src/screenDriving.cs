@@ -215,7 +215,7 @@ namespace Lanralin.Game
 
         public void Activate()
         {
-            isActive = true;
+            IsActive = true;
         }
 
         /// <summary>

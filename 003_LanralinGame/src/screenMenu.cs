@@ -1719,7 +1719,7 @@ namespace Lanralin.Game
                 fxMenu.World = Matrix.Identity;
                 fxMenu.DiffuseColor = Color.White.ToVector3() * alpha;
 
-                fxMenu.Techniques[0].Passes[0].Apply();
+                fxMenu.CurrentTechnique.Passes[0].Apply();
                 bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, menuVerts, 0, 2);
 
                 // Scaling Y by -1 mirrors the quad from 2..10 down to -10..-2, which gives a
@@ -1727,7 +1727,7 @@ namespace Lanralin.Game
                 fxMenu.World = Matrix.CreateScale(new Vector3(1, -1, 1));
                 fxMenu.DiffuseColor = new Vector3(0.15f, 0.15f, 0.15f) * alpha;
 
-                fxMenu.Techniques[0].Passes[0].Apply();
+                fxMenu.CurrentTechnique.Passes[0].Apply();
                 bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, menuVerts, 0, 2);
 
             }

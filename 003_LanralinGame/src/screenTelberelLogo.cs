@@ -93,10 +93,6 @@ namespace Lanralin.Game
             // RenderManager
             (bxGame.renderManager.postProcessing[0] as bxPostProcessBloom).Settings = bxPostProcessBloomSettings.PresetSettings[5];
 
-            // ScreenManager
-            bxGame.screenManager.Add(new screenMenu(), 20);
-            bxGame.screenManager.Add(new screenDriving(), 15);
-
             // Colors
             introColor = new bxHSB(backgroundColor.H, 0, 1);
         }
@@ -139,15 +135,10 @@ namespace Lanralin.Game
                     // reached zero.
                     if (fTimer > 9000f)
                     {
-                        // This screen is deactivated before the driving screen is randomised,
-                        // reset and activated.
+                        // This screen hands on to the menu, which the copyright screen added at
+                        // 20.
                         IsActive = false;
-                        // Index 15 must match the key used when screenDriving was added in
-                        // Initialize.
-                        bxGame.screenManager.screens[15].IsActive = true;
-                        (bxGame.screenManager.screens[15] as screenDriving).Randomize();
-                        (bxGame.screenManager.screens[15] as screenDriving).Reset2();
-                        (bxGame.screenManager.screens[15] as screenDriving).Activate();
+                        bxGame.screenManager.screens[20].IsActive = true;
                     }
                 break;
             }
@@ -194,7 +185,7 @@ namespace Lanralin.Game
                     }
                     effect.Parameters["Texture"].SetValue(splatter3);
                     effect.Parameters["DiffuseColor"].SetValue(splat1Color.ToVector4());
-                    effect.Techniques[0].Passes[0].Apply();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     // Layers are drawn from far (z -120) to near (z 0), so each nearer quad blends
                     // over the ones behind it with non-premultiplied alpha.
                     bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, splatter3Verts, 0, 2);
@@ -215,7 +206,7 @@ namespace Lanralin.Game
                     }
                     effect.Parameters["Texture"].SetValue(splatter2);
                     effect.Parameters["DiffuseColor"].SetValue(splat2Color.ToVector4());
-                    effect.Techniques[0].Passes[0].Apply();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, splatter2Verts, 0, 2);
 
                     // Splatter1
@@ -234,7 +225,7 @@ namespace Lanralin.Game
                     }
                     effect.Parameters["Texture"].SetValue(splatter1);
                     effect.Parameters["DiffuseColor"].SetValue(splat3Color.ToVector4());
-                    effect.Techniques[0].Passes[0].Apply();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, splatter1Verts, 0, 2);
 
                     // Telberel Logo
@@ -246,7 +237,7 @@ namespace Lanralin.Game
                         // This factor scales linearly with no clamp: it is 1 at fTimer 3000 and 2
                         // just before 6000.
                         effect.Parameters["DiffuseColor"].SetValue((col1.ToVector4() / 3000f) * fTimer);
-                        effect.Techniques[0].Passes[0].Apply();
+                        effect.CurrentTechnique.Passes[0].Apply();
                         bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, telberelLogoVerts, 0, 2);
                     }
                     else if (fTimer < 7000f)
@@ -256,7 +247,7 @@ namespace Lanralin.Game
                         Color col1 = logoColor.Color * (0.001f * (7000f - fTimer));
                         effect.Parameters["Texture"].SetValue(telberelLogo);
                         effect.Parameters["DiffuseColor"].SetValue(col1.ToVector4());
-                        effect.Techniques[0].Passes[0].Apply();
+                        effect.CurrentTechnique.Passes[0].Apply();
                         bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, telberelLogoVerts, 0, 2);
                     }
 
@@ -270,7 +261,7 @@ namespace Lanralin.Game
                             Color col1 = logoOrangeColor.Color * (0.001f * (fTimer - 6000f));
                             effect.Parameters["Texture"].SetValue(telberelLogo);
                             effect.Parameters["DiffuseColor"].SetValue(col1.ToVector4());
-                            effect.Techniques[0].Passes[0].Apply();
+                            effect.CurrentTechnique.Passes[0].Apply();
                             bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, telberelLogoVerts, 0, 2);
                         }
                         else if (fTimer < 8000f)
@@ -278,7 +269,7 @@ namespace Lanralin.Game
                             Color col1 = logoOrangeColor.Color;
                             effect.Parameters["Texture"].SetValue(telberelLogo);
                             effect.Parameters["DiffuseColor"].SetValue(col1.ToVector4());
-                            effect.Techniques[0].Passes[0].Apply();
+                            effect.CurrentTechnique.Passes[0].Apply();
                             bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, telberelLogoVerts, 0, 2);
                         }
                         else
@@ -286,7 +277,7 @@ namespace Lanralin.Game
                             Color col1 = logoOrangeColor.Color * (0.001f * (9000f - fTimer));
                             effect.Parameters["Texture"].SetValue(telberelLogo);
                             effect.Parameters["DiffuseColor"].SetValue(col1.ToVector4());
-                            effect.Techniques[0].Passes[0].Apply();
+                            effect.CurrentTechnique.Passes[0].Apply();
                             bxGame.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, telberelLogoVerts, 0, 2);
                         }
                     }
