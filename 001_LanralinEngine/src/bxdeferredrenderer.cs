@@ -80,7 +80,8 @@ namespace Lanralin.Engine
             rtDiffuseG = new RenderTarget2D(bxGame.device, bxGame.device.PresentationParameters.BackBufferWidth, bxGame.device.PresentationParameters.BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
             rtNormalG = new RenderTarget2D(bxGame.device, bxGame.device.PresentationParameters.BackBufferWidth, bxGame.device.PresentationParameters.BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
             rtDepthG = new RenderTarget2D(bxGame.device, bxGame.device.PresentationParameters.BackBufferWidth, bxGame.device.PresentationParameters.BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
-            rtShading = new RenderTarget2D(bxGame.device, bxGame.device.PresentationParameters.BackBufferWidth, bxGame.device.PresentationParameters.BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24);
+            // Each light binds rtShading again and adds to what the lights before it left there.
+            rtShading = new RenderTarget2D(bxGame.device, bxGame.device.PresentationParameters.BackBufferWidth, bxGame.device.PresentationParameters.BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24, 0, RenderTargetUsage.PreserveContents);
             // Shadow map is square at iShadowMapResolution and single-channel float, so it stores
             // one depth value per texel rather than a colour.
             rtShadowSM = new RenderTarget2D(bxGame.device, iShadowMapResolution, iShadowMapResolution, false, SurfaceFormat.Single, DepthFormat.Depth24);

@@ -91,6 +91,9 @@ namespace ContentBuilder
                 case "particles":
                     Particles.Write(xnb, Path.Combine(source, a[0]));
                     break;
+                case "bsp":
+                    Maps.Write(xnb, Path.Combine(source, a[0]));
+                    break;
                 default:
                     throw new FormatException("unknown kind " + kind);
             }

@@ -1,0 +1,27 @@
+// Deferred renderer, combine: the colour times the ambient light plus the shading.
+param float2 p_v2_HalfPixel
+param texture2d p_tx_Diffuse
+param texture2d p_tx_Normal
+param texture2d p_tx_Shading
+param float p_f_AmbientLight
+
+--- vertex
+attribute vec4 POSITION0;
+attribute vec2 TEXCOORD0;
+varying vec2 uv;
+
+void main()
+{
+    gl_Position = POSITION0;
+    uv = TEXCOORD0;
+    POSFIXUP;
+}
+
+--- pixel
+varying vec2 uv;
+
+void main()
+{
+    vec3 shading = texture2D(p_tx_Shading, uv).rgb;
+    gl_FragColor = vec4(texture2D(p_tx_Diffuse, uv).rgb * (p_f_AmbientLight + shading), 1.0);
+}
