@@ -4,10 +4,11 @@
 //
 // Source file: "param <type> <name>" lines (types float float2 float3 float4 float4x4 bool int
 // texture2d texturecube), an optional "technique <name>", then "--- vertex" and "--- pixel"
-// followed by GLSL 1.10. The GLSL uses the parameter names directly: the builder defines each
-// one over the stage's constant buffer and declares each texture as a sampler. Vertex attributes
-// are named by usage and index (POSITION0, NORMAL0, TEXCOORD0, ...). Every vertex shader ends
-// with POSFIXUP, which turns the position as MonoGame's render targets need.
+// followed by GLSL 1.10; "--- vertex <file>" takes a vertex shader shared with other effects,
+// its path from the effect's folder. The GLSL uses the parameter names directly: the builder
+// defines each one over the stage's constant buffer and declares each texture as a sampler.
+// Vertex attributes are named by usage and index (POSITION0, NORMAL0, TEXCOORD0, ...). Every
+// vertex shader ends with POSFIXUP, which turns the position as MonoGame's render targets need.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,7 +48,13 @@ namespace ContentBuilder
             foreach (string line in File.ReadAllLines(path))
             {
                 string t = line.Trim();
-                if (t == "--- vertex") section = 0;
+                if (t.StartsWith("--- vertex"))
+                {
+                    section = 0;
+                    // "--- vertex <file>": a vertex shader shared with other effects
+                    if (t.Length > 10)
+                        code[0].Append(File.ReadAllText(Path.Combine(Path.GetDirectoryName(path), t.Substring(10).Trim())));
+                }
                 else if (t == "--- pixel") section = 1;
                 else if (section >= 0) code[section].AppendLine(line);
                 else if (t.StartsWith("param "))

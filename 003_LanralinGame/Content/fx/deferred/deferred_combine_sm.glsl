@@ -5,17 +5,7 @@ param texture2d p_tx_Normal
 param texture2d p_tx_Shading
 param float p_f_AmbientLight
 
---- vertex
-attribute vec4 POSITION0;
-attribute vec2 TEXCOORD0;
-varying vec2 uv;
-
-void main()
-{
-    gl_Position = POSITION0;
-    uv = TEXCOORD0;
-    POSFIXUP;
-}
+--- vertex ../quad.glsl
 
 --- pixel
 varying vec2 uv;

@@ -7,17 +7,7 @@ param float p_f_BaseIntensity
 param float p_f_BloomSaturation
 param float p_f_BaseSaturation
 
---- vertex
-attribute vec4 POSITION0;
-attribute vec2 TEXCOORD0;
-varying vec2 uv;
-
-void main()
-{
-    gl_Position = POSITION0;
-    uv = TEXCOORD0;
-    POSFIXUP;
-}
+--- vertex ../quad.glsl
 
 --- pixel
 varying vec2 uv;
