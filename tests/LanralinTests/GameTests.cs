@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -60,10 +61,10 @@ namespace Lanralin.Tests
         [Fact]
         public void A2_EveryMazeMapHasStartExitAndAPath()
         {
-            string[] maps = { "levels\\menu" };
+            List<string> maps = new List<string> { "levels\\menu" };
             foreach (string set in new[] { "quick", "tough", "extreme" })
                 for (int i = 1; i <= 12; i++)
-                    maps = Append(maps, "levels\\maze\\" + set + "\\" + i);
+                    maps.Add("levels\\maze\\" + set + "\\" + i);
 
             game.Run(() =>
             {
@@ -76,14 +77,6 @@ namespace Lanralin.Tests
                     Assert.True(level.iPathStart > 0, map + " has no path from start to exit");
                 }
             });
-        }
-
-        private static string[] Append(string[] a, string s)
-        {
-            string[] r = new string[a.Length + 1];
-            a.CopyTo(r, 0);
-            r[a.Length] = s;
-            return r;
         }
 
         [Fact]
@@ -167,7 +160,7 @@ namespace Lanralin.Tests
 
         private static string Last(bxConsole console)
         {
-            System.Collections.Generic.List<string> output = GameFixture.Field<System.Collections.Generic.List<string>>(console, "output");
+            List<string> output = GameFixture.Field<List<string>>(console, "output");
             return output[output.Count - 1];
         }
 
