@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Lanralin.Engine;
 using Lanralin.Game;
@@ -21,25 +20,12 @@ namespace Lanralin.Tests
         private class HookedPositron : Positron
         {
             public readonly ConcurrentQueue<Action> Work = new ConcurrentQueue<Action>();
-            public Color[] Shot;
-            public bool WantShot;
 
             protected override void Update(GameTime gameTime)
             {
                 while (Work.TryDequeue(out Action action))
                     action();
                 base.Update(gameTime);
-            }
-
-            protected override void Draw(GameTime gameTime)
-            {
-                base.Draw(gameTime);
-                if (WantShot)
-                {
-                    Shot = new Color[device.PresentationParameters.BackBufferWidth * device.PresentationParameters.BackBufferHeight];
-                    device.GetBackBufferData(Shot);
-                    WantShot = false;
-                }
             }
         }
 
@@ -124,14 +110,6 @@ namespace Lanralin.Tests
         {
             for (int i = 0; i < count && !Exited; i++)
                 Run(() => 0);
-        }
-
-        /// <summary>The back buffer of the next frame drawn.</summary>
-        public Color[] Shot()
-        {
-            Run(() => { game.Shot = null; game.WantShot = true; });
-            WaitFor(() => game.Shot != null, 10);
-            return game.Shot;
         }
 
         [StructLayout(LayoutKind.Explicit, Size = 56)]
