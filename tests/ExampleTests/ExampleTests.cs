@@ -24,7 +24,8 @@ namespace Lanralin.Tests
                 for (int i = 0; i < 3; i++)
                     game.RunOneFrame();
 
-                bxFPSCamera camera = ((ExampleScreen)bxGame.screenManager.screens[1]).camera;
+                ExampleScreen screen = (ExampleScreen)bxGame.screenManager.screens[1];
+                bxFPSCamera camera = screen.camera;
                 bxRenderManager renderer = bxGame.renderManager;
                 Color[] image = new Color[renderer.screenWidth * renderer.screenHeight];
                 renderer.rtPostProcess[renderer.iPPindex].GetData(image);
@@ -43,6 +44,12 @@ namespace Lanralin.Tests
                 Assert.True(Brightness(At(40, 12, 0)) > Brightness(At(0, 12, -40)) + 60);
                 // The sky's cube map above the far corner.
                 Assert.Equal(new Color(0x30, 0x60, 0xa0), At(200, 60, -200));
+
+                // The map's tree puts a point in the room in the room's cluster, and one beyond
+                // its walls outside.
+                bxBspMap map = bxGame.sceneManager.scenes[screen.sceneID].sceneBsps[0];
+                Assert.Equal(0, map.FindCluster(new Vector3(10, 5, -10)));
+                Assert.Equal(-1, map.FindCluster(new Vector3(60, 5, -10)));
             }
         }
     }
