@@ -75,6 +75,9 @@ namespace Lanralin.Tests
                     Assert.True(level.startPositions[0] != null, map + " has no start");
                     Assert.True(level.exit != Vector3.Zero, map + " has no exit");
                     Assert.True(level.iPathStart > 0, map + " has no path from start to exit");
+                    // Rotation 0 heads +Z, so the bike first rides into the cell one row below the start.
+                    Vector3 start = level.startPositions[0].Position / level.gridSize;
+                    Assert.True(level.iPath[(int)start.X, (int)start.Z + 1] != 100000, map + " starts facing a wall");
                 }
             });
         }
