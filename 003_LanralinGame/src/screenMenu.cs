@@ -1396,26 +1396,24 @@ namespace Lanralin.Game
                     bxGame.screenManager.screens[15].IsActive = true;
 
 
-                    // On this button or key path the level argument is the literal 5, not
-                    // selectedLevel. The difficulty still follows the current state.
                     switch (state)
                     {
                         //quick
 
                         case (int)menuState.BikeSelect:
-                            ((bxGame.screenManager.screens[15]) as screenDriving).LoadLevel(gameMode.Maze, 0, 5);
+                            ((bxGame.screenManager.screens[15]) as screenDriving).LoadLevel(gameMode.Maze, 0, selectedLevel);
                             break;
 
                         // tough
 
                         case (int)menuState.BikeSelectTough:
-                            ((bxGame.screenManager.screens[15]) as screenDriving).LoadLevel(gameMode.Maze, 1, 5);
+                            ((bxGame.screenManager.screens[15]) as screenDriving).LoadLevel(gameMode.Maze, 1, selectedLevel);
                             break;
 
                         // extreme
 
                         case (int)menuState.BikeSelectExtreme:
-                            ((bxGame.screenManager.screens[15]) as screenDriving).LoadLevel(gameMode.Maze, 2, 5);
+                            ((bxGame.screenManager.screens[15]) as screenDriving).LoadLevel(gameMode.Maze, 2, selectedLevel);
                             break;
                     }
 

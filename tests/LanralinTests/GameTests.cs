@@ -115,7 +115,7 @@ namespace Lanralin.Tests
 
             Assert.True(InState(Maze, 1, 2), "the countdown did not start");
             Assert.False(menu.IsActive);
-            Assert.StartsWith("levels\\maze\\quick\\", Level.txMap.Name);
+            Assert.Equal("levels\\maze\\quick\\1", Level.txMap.Name);
         }
 
         [Fact]
