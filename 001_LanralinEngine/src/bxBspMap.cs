@@ -197,7 +197,7 @@ namespace Lanralin.Engine
 
             bxGame.device.DrawIndexedPrimitives(
                 PrimitiveType.TriangleList,
-                skySphere.Meshes[0].MeshParts[0].StartIndex,
+                0,
                 0,
                 skySphere.Meshes[0].MeshParts[0].NumVertices,
                 skySphere.Meshes[0].MeshParts[0].StartIndex,

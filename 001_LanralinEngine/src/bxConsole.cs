@@ -140,7 +140,7 @@ namespace Lanralin.Engine
             // are ignored.
             if (line.Contains(' '))
             {
-                string[] words = line.Split(' ');
+                string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 string command = words[0].Trim();
                 string variable = words[1].Trim();
 
@@ -149,18 +149,23 @@ namespace Lanralin.Engine
                 switch (command)
                 {
                     case "bloom":
-                        // Convert.ToInt32 throws FormatException on a non-numeric value, which is
-                        // not caught here.
-                        value = Convert.ToInt32(variable);
+                        // The value is an index into the bloom presets.
+                        if (!int.TryParse(variable, out value) || value < 0 || value >= bxPostProcessBloomSettings.PresetSettings.Length)
+                        {
+                            bxGame.console.Write(line + " : Error, value not recognised");
+                            break;
+                        }
                         bxPostProcessBloom bloom = bxGame.renderManager.postProcessing[0] as bxPostProcessBloom;
-                        // The value is an index into the bloom presets, so an out-of-range number
-                        // throws.
                         bloom.Settings = bxPostProcessBloomSettings.PresetSettings[value];
                         bxGame.console.Write(line + " : Setting bloom to " + variable);
                         break;
 
                     case "buffer":
-                        value = Convert.ToInt32(variable);
+                        if (!int.TryParse(variable, out value))
+                        {
+                            bxGame.console.Write(line + " : Error, value not recognised");
+                            break;
+                        }
                         bxGame.console.Write(line + " : Switching to buffer " + variable);
                         break;
 

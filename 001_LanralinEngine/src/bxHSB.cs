@@ -16,9 +16,8 @@ namespace Lanralin.Engine
         public float H
         {
             get { return h; }
-            // The modulo keeps positive hues below 360, e.g. 400 becomes 40; negative hues stay
-            // negative.
-            set { h = value % 360; GenerateColor(); }
+            // The hue is wrapped into 0 to 360, e.g. 400 becomes 40 and -30 becomes 330.
+            set { h = (value % 360 + 360) % 360; GenerateColor(); }
         }
 
         public float S
@@ -35,7 +34,7 @@ namespace Lanralin.Engine
 
         public bxHSB(float inH, float inS, float inB)
         {
-            h = inH % 360;
+            h = (inH % 360 + 360) % 360;
             s = inS;
             b = inB;
             GenerateColor();
@@ -93,8 +92,7 @@ namespace Lanralin.Engine
                     break;
 
                 default:
-                    // Sector 5 lands here, and so do negative hues, which are not mapped into
-                    // their proper sector.
+                    // Sector 5.
                     color = new Color(b, p, q);
                     break;
             }

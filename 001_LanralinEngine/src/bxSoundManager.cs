@@ -100,8 +100,8 @@ namespace Lanralin.Engine
         {
             index++;
 
-            // Wraps back to 0 after the last track.
-            if (index == playlist.Count)
+            // Wraps back to 0 after the last track, and past the end of a shorter or empty list.
+            if (index >= playlist.Count)
             {
                 index = 0;
             }

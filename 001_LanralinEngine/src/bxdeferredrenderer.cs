@@ -130,10 +130,8 @@ namespace Lanralin.Engine
         }
 
         public override void RenderScene(int inScene, bxFPSCamera inCamera) {
-            bxGame.device.Clear(Color.Black);
-            // The clear runs before the G-buffer targets are bound, so it clears whatever target
-            // is current, not these three buffers.
             bxGame.device.SetRenderTargets(rtDiffuseG, rtNormalG, rtDepthG);
+            bxGame.device.Clear(Color.Black);
 
             bxGame.device.DepthStencilState = DepthStencilState.Default;
             bxGame.device.RasterizerState = RasterizerState.CullCounterClockwise;
@@ -163,8 +161,8 @@ namespace Lanralin.Engine
 
         /// <summary>
         /// Must run before any Draw*LightSM call. It stores the camera those calls use and arms
-        /// bFirstLight so the first light clears rtShading. With no lights at all, rtShading is
-        /// never cleared this frame.
+        /// bFirstLight so the first light clears rtShading. With no lights at all, EndLights
+        /// clears it.
         /// </summary>
         public void BeginLights(bxFPSCamera inCamera) {
             camera = inCamera;
@@ -285,6 +283,8 @@ namespace Lanralin.Engine
             bs.AlphaBlendFunction = BlendFunction.Add;
             bs.AlphaSourceBlend = Blend.One;
             bs.AlphaDestinationBlend = Blend.One;
+            // Colour is added too, so each spot light adds to the lighting before it.
+            bs.ColorDestinationBlend = Blend.One;
 
             bxGame.device.BlendState = bs;
             bxGame.device.DepthStencilState = DepthStencilState.None;
@@ -341,11 +341,17 @@ namespace Lanralin.Engine
         }
 
         /// <summary>
-        /// Restores the opaque blend and back-face culling that geometry passes expect after the
-        /// light passes changed them.
+        /// Clears rtShading if no light did, then restores the opaque blend and back-face culling
+        /// that geometry passes expect after the light passes changed them.
         /// </summary>
         public void EndLights()
         {
+            if (bFirstLight)
+            {
+                bxGame.device.SetRenderTarget(rtShading);
+                bxGame.device.Clear(Color.Transparent);
+                bxGame.device.SetRenderTarget(null);
+            }
             bxGame.device.BlendState = BlendState.Opaque;
             bxGame.device.RasterizerState = RasterizerState.CullCounterClockwise;
         }

@@ -45,9 +45,16 @@ namespace Lanralin.Tests
                 // The sky's cube map above the far corner.
                 Assert.Equal(new Color(0x30, 0x60, 0xa0), At(200, 60, -200));
 
+                // A second spot light in the same place, turned to the ceiling, adds to the light
+                // on the floor and takes none of it away.
+                bxBspMap map = bxGame.sceneManager.scenes[screen.sceneID].sceneBsps[0];
+                map.spotLights.Add(new bxDeferredSpotLight(map.spotLights[0].position, Color.White, 60, Vector3.Up, 50, 1));
+                game.RunOneFrame();
+                renderer.rtPostProcess[renderer.iPPindex].GetData(image);
+                Assert.True(Brightness(At(10, 0, -10)) > Brightness(At(30, 0, -25)) + 60);
+
                 // The map's tree puts a point in the room in the room's cluster, and one beyond
                 // its walls outside.
-                bxBspMap map = bxGame.sceneManager.scenes[screen.sceneID].sceneBsps[0];
                 Assert.Equal(0, map.FindCluster(new Vector3(10, 5, -10)));
                 Assert.Equal(-1, map.FindCluster(new Vector3(60, 5, -10)));
             }

@@ -157,6 +157,17 @@ namespace Lanralin.Tests
             game.Press(Keys.Enter);
             Assert.Equal("bloom : Error, no value specified", game.Run(() => Last(console)));
 
+            // A typo is answered in the console, and a second space is no typo.
+            game.Type("bloom x");
+            game.Press(Keys.Enter);
+            Assert.Equal("bloom x : Error, value not recognised", game.Run(() => Last(console)));
+            game.Type("bloom 9");
+            game.Press(Keys.Enter);
+            Assert.Equal("bloom 9 : Error, value not recognised", game.Run(() => Last(console)));
+            game.Type("bloom  4");
+            game.Press(Keys.Enter);
+            Assert.Equal("bloom  4 : Setting bloom to 4", game.Run(() => Last(console)));
+
             game.Press(Keys.Tab);
             Assert.True(game.WaitFor(() => GameFixture.State(console) <= 2, 2), "the console did not close");
         }
@@ -207,6 +218,27 @@ namespace Lanralin.Tests
             game.Press(Keys.D2);
             Assert.True(InState(Maze, 1, 2));
             Assert.StartsWith("levels\\maze\\tough\\", game.Run(() => Level.txMap.Name));
+        }
+
+        [Fact]
+        public void C7_APlaylistEmptiedAndRefilledPlaysItsFirstTrack()
+        {
+            bxSoundManager sound = bxGame.soundManager;
+            game.Run(() =>
+            {
+                sound.Clear();
+                // What the sound manager's updates do while nothing plays and the list is empty.
+                for (int i = 0; i < 3; i++)
+                {
+                    sound.Advance();
+                    sound.PlaySong();
+                }
+                sound.Add("1");
+                sound.Advance();
+                sound.PlaySong();
+            });
+            Assert.Equal(0, game.Run(() => sound.index));
+            Assert.True(game.Run(() => sound.songPlaying));
         }
 
         [Fact]

@@ -1,7 +1,7 @@
 // Deferred renderer, spot light, drawn over its volume: each pixel's position is rebuilt from the
 // G-buffer depth along the ray through the volume; it is lit inside the cone (the cosine of its
 // half angle), fading toward the edge by the cone decay, out to the light's range (its intensity).
-// Shadows are not drawn.
+// Only the volume's far side shades, so each pixel adds the light once. Shadows are not drawn.
 param float p_f_ShadowMapSize
 param float2 p_v2_HalfPixel
 param float2 p_v2_HalfPixelShadow
@@ -47,6 +47,8 @@ varying float volumeDepth;
 
 void main()
 {
+    if (dot(toVolume, p_v3_CameraPosition + toVolume - p_v3_LightPosition) < 0.0)
+        discard;
     vec2 uv = vec2(clip.x, -clip.y) / clip.w * 0.5 + 0.5;
     float depth = dot(texture2D(p_tx_Depth, uv).rgb, vec3(1.0, 1.0 / 255.0, 1.0 / 65025.0)) * p_f_FarClip;
     vec3 position = p_v3_CameraPosition + toVolume * (depth / volumeDepth);
