@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Microsoft.Xna.Framework;
 
 namespace Lanralin.Content
@@ -18,8 +19,8 @@ namespace Lanralin.Content
         }
 
         /// <summary>
-        /// Expects "x y z" split by single spaces; float.Parse uses the current culture, so a
-        /// comma-decimal locale can misread the values.
+        /// Expects "x y z" split by single spaces, with a point for the decimals whatever the
+        /// culture.
         /// </summary>
         public Vector3 GetOrigin()
         {
@@ -28,9 +29,9 @@ namespace Lanralin.Content
                 string origin = data["origin"];
                 string[] parts = origin.Split(' ');
                 float[] numbers = new float[3];
-                numbers[0] = float.Parse(parts[0]);
-                numbers[1] = float.Parse(parts[1]);
-                numbers[2] = float.Parse(parts[2]);
+                numbers[0] = float.Parse(parts[0], CultureInfo.InvariantCulture);
+                numbers[1] = float.Parse(parts[1], CultureInfo.InvariantCulture);
+                numbers[2] = float.Parse(parts[2], CultureInfo.InvariantCulture);
                 return new Vector3(numbers[0], numbers[1], numbers[2]);
             }
             return Vector3.Zero;
@@ -49,7 +50,7 @@ namespace Lanralin.Content
         {
             if (data.ContainsKey("intensity"))
             {
-                return float.Parse(data["intensity"]);
+                return float.Parse(data["intensity"], CultureInfo.InvariantCulture);
             }
             // An entity without an intensity key gets 10.
             return 10;
@@ -59,7 +60,7 @@ namespace Lanralin.Content
         {
             if (data.ContainsKey("angle"))
             {
-                return float.Parse(data["angle"]);
+                return float.Parse(data["angle"], CultureInfo.InvariantCulture);
             }
             // An entity without an angle key gets 45.
             return 45;

@@ -102,7 +102,7 @@ namespace Lanralin.Content
         public Vector3 min, max;
         public int face, n_faces;
         public int brush, n_brushes;
-        public static int size = 30;
+        public static int size = 40;
     }
 
     public struct BspBrush
@@ -175,7 +175,7 @@ namespace Lanralin.Content
             };
         }
 
-        public static int size = 36;
+        public static int size = 44;
     }
 
     public struct BspMeshVertex

@@ -31,9 +31,11 @@ namespace Lanralin.Content
             tbEdge2 = v3.Position - v1.Position;
             tbEdge1uv = v2.TextureCoordinate - v1.TextureCoordinate;
             tbEdge2uv = v3.TextureCoordinate - v1.TextureCoordinate;
-            // Inverse of the UV determinant; if a triangle's UVs are collinear this is infinite
-            // and the tangent and binormal come out as NaN.
-            tbR = 1 / (tbEdge1uv.Y * tbEdge2uv.X - tbEdge1uv.X * tbEdge2uv.Y);
+            // Inverse of the UV determinant; where a triangle's UVs are collinear there is none,
+            // and its vertices keep the tangent and binormal they have.
+            tbR = tbEdge1uv.Y * tbEdge2uv.X - tbEdge1uv.X * tbEdge2uv.Y;
+            if (tbR == 0) return;
+            tbR = 1 / tbR;
 
             // Solves the edge/UV system for the direction in which the texture U coordinate grows
             // across the triangle.

@@ -1,12 +1,14 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Microsoft.Xna.Framework;
+using Lanralin.Content;
 using Lanralin.Engine;
 using Lanralin.Game;
 using Xunit;
 
 namespace Lanralin.Tests
 {
-    /// <summary>Rules the game rests on that need neither a window nor content.</summary>
+    /// <summary>Rules the game and its maps rest on that need neither a window nor content.</summary>
     public class RuleTests
     {
         private static bool Intersects(float ax1, float ay1, float ax2, float ay2, float bx1, float by1, float bx2, float by2)
@@ -29,6 +31,30 @@ namespace Lanralin.Tests
             // Parallel segments, apart or on one line, never cross.
             Assert.False(Intersects(0, 0, 10, 0, 0, 1, 10, 1));
             Assert.False(Intersects(0, 0, 10, 0, 5, 0, 15, 0));
+        }
+
+        [Fact]
+        public void AMapEntityReadsItsNumbersWithAPointInEveryCulture()
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            BspEntity light = new BspEntity();
+            light.data.Add("origin", "10.5 -2.25 22");
+            light.data.Add("intensity", "60.5");
+            light.data.Add("angle", "37.5");
+            try
+            {
+                CultureInfo.CurrentCulture = comma;
+                Assert.Equal(new Vector3(10.5f, -2.25f, 22), light.GetOrigin());
+                Assert.Equal(60.5f, light.GetIntensity());
+                Assert.Equal(37.5f, light.GetAngle());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
 
         private class Screen : bxScreen
