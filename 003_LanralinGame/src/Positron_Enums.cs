@@ -70,7 +70,7 @@ namespace Lanralin.Game
         }
 
         /// <summary>
-        /// Each entry is matched by its name. The lerp rate sets how fast the camera settles: the
+        /// Entries are indexed by positronCameras and named after them. The lerp rate sets how fast the camera settles: the
         /// first-person camera at .05 follows almost rigidly, while the crashed camera at .00025
         /// drifts slowly.
         /// </summary>
@@ -78,7 +78,7 @@ namespace Lanralin.Game
             new positronCamera("crashed", -15, 40, 4,  .00025f, 15, 0, -4),
             new positronCamera("default", -60, 40, 4, .001f,    80, 0,  0),
 
-            new positronCamera("firstpersonx", 7, 9, 0, .05f, 80, 9, 0)
+            new positronCamera("firstperson", 7, 9, 0, .05f, 80, 9, 0)
         };
     }
 

@@ -220,7 +220,7 @@ namespace Lanralin.Game
             objRearWheelR.tint = hsbColorR.Color;
             objFrontWheelR.tint = hsbColorR.Color;
 
-            SetEffectColours(hsbColor.Vector3);
+            SetEffectColours(hsbColor.Vector3 / 255f);
         }
 
         public void SetEffectColours(Vector3 inColour)
@@ -667,9 +667,7 @@ namespace Lanralin.Game
 
         public void Turn(float inRadians)
         {
-            SoundEffectInstance si = sfxTurn.CreateInstance();
-            si.Volume = 0.15f;
-            si.Play();
+            sfxTurn.Play(0.15f, 0, 0);
 
             // Turns asked for during a turn add to what is left, so quick taps turn further rather
             // than cutting short the turn in progress.

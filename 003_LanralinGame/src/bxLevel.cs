@@ -263,9 +263,9 @@ namespace Lanralin.Game
             // Random wall hue in whole degrees, 0 to 359, at fixed saturation 0.25 and brightness
             // 1.
             hsbColor = new bx.bxHSB((int)(bxGame.random.NextFloat() * 360), 0.25f, 1);
-            // Passes hsbColor.B, which is 1 at this point, as the ground hue. Saturation and
-            // brightness of 0 keep the ground black until UpdatePosition runs.
-            hsbGrid = new bx.bxHSB(hsbColor.B, 0, 0); // black ground
+            // The ground takes the wall hue. Saturation and brightness of 0 keep the ground black
+            // until UpdatePosition runs.
+            hsbGrid = new bx.bxHSB(hsbColor.H, 0, 0); // black ground
 
             // Rebuilds all geometry, start positions and the distance map from txMap.
             ProcessMap();	
@@ -957,6 +957,7 @@ namespace Lanralin.Game
 			
     		// The buffer is sized to exactly the vertices written. Zero vertices would make a
     		// zero-sized buffer, so a map needs at least one face.
+    		if (vertexBuffer != null) vertexBuffer.Dispose();
     		vertexBuffer = new VertexBuffer(bxGame.device, typeof(VertexPositionTexture), vertex, BufferUsage.WriteOnly);
     		vertexBuffer.SetData<VertexPositionTexture>(walls, 0, vertex);
 

@@ -103,7 +103,7 @@ namespace Lanralin.Game
 
 			for (int i = 0; i < 7; i++)
 			{
-				c = (c + 1) % 8;
+				if (i != selectedBike) c = (c + 1) % 8;
 				// AI colours walk the wheel from the player's colour, skipping the level colour so
 				// no AI bike shares it.
 				if (c == playerColorPos) c = (c+1) % 8;
@@ -213,9 +213,7 @@ namespace Lanralin.Game
 
 		private void PlaySFX(SoundEffect se)
 		{
-			SoundEffectInstance sei = se.CreateInstance();
-			sei.Volume = 0.25f;
-			sei.Play();
+			se.Play(0.25f, 0, 0);
 		}
 
 		public override void Update()
@@ -602,7 +600,8 @@ namespace Lanralin.Game
 						else time = time + milli.ToString();
 
 						bxGame.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-
+						bxGame.spriteBatch.DrawString(sfMicrogamma44, time, v2TimePos + Vector2.One * 2, Color.Black, 0, sfMicrogamma44.MeasureString("00:00:000") / 2, 1f, SpriteEffects.None, 0);
+						bxGame.spriteBatch.DrawString(sfMicrogamma44, time, v2TimePos, new Color(bikes[selectedBike].hsbColor.Color.ToVector3() * 0.6f), 0, sfMicrogamma44.MeasureString("00:00:000") / 2, 1f, SpriteEffects.None, 0);
 						bxGame.spriteBatch.End();
 					bxGame.renderManager.End();
 

@@ -255,13 +255,12 @@ namespace Lanralin.Game
         }
 
         /// <summary>
-        /// Each call makes a new instance, so cues can overlap, and every cue plays at half volume.
+        /// Each call plays a new instance, which the framework recycles when it ends, so cues can
+        /// overlap, and every cue plays at half volume.
         /// </summary>
         private void PlaySFX(SoundEffect se)
         {
-            SoundEffectInstance sei = se.CreateInstance();
-            sei.Volume = 0.5f;
-            sei.Play();
+            se.Play(0.5f, 0, 0);
         }
 
         public override void Update()
@@ -840,13 +839,12 @@ namespace Lanralin.Game
                     
                     bxGame.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
-                    // The shadow and the coloured text are drawn at the same position, so the
-                    // coloured pass fully covers the black one.
-                    bxGame.spriteBatch.DrawString(sfMicrogamma44, time2, v2TimePos, Color.Black, 0, sfMicrogamma44.MeasureString(time2)/2, 1f, SpriteEffects.None, 0f);
+                    // Each time's black shadow sits two pixels right of and below its coloured text.
+                    bxGame.spriteBatch.DrawString(sfMicrogamma44, time2, v2TimePos + Vector2.One * 2, Color.Black, 0, sfMicrogamma44.MeasureString(time2)/2, 1f, SpriteEffects.None, 0f);
                     Color darkerColor = new Color(bikes[selectedBike].hsbColor.Color.ToVector3() * 0.6f);
                     bxGame.spriteBatch.DrawString(sfMicrogamma44, time2, v2TimePos, darkerColor, 0, sfMicrogamma44.MeasureString(time2) / 2, 1f, SpriteEffects.None, 0f);
 
-                    bxGame.spriteBatch.DrawString(sfMicrogamma28, time, v2TimePos + Vector2.UnitY * 40, Color.Black, 0, sfMicrogamma28.MeasureString(time) / 2, 1f, SpriteEffects.None, 0f);
+                    bxGame.spriteBatch.DrawString(sfMicrogamma28, time, v2TimePos + Vector2.UnitY * 40 + Vector2.One * 2, Color.Black, 0, sfMicrogamma28.MeasureString(time) / 2, 1f, SpriteEffects.None, 0f);
                     bxGame.spriteBatch.DrawString(sfMicrogamma28, time, v2TimePos + Vector2.UnitY * 40, new Color(bikes[selectedBike].hsbColor.Color.ToVector3() * 0.6f), 0, sfMicrogamma28.MeasureString(time) / 2, 1f, SpriteEffects.None, 0f);
 
                     bxGame.spriteBatch.End();

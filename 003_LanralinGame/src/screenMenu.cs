@@ -457,14 +457,13 @@ namespace Lanralin.Game
         }
 
         /// <summary>
-        /// Each call creates a new instance at half volume, so quick repeats overlap instead of
-        /// cutting each other off. The instance is not kept, so it cannot be stopped later.
+        /// Each call plays a new instance at half volume, so quick repeats overlap instead of
+        /// cutting each other off. The instance is not kept, so it cannot be stopped later; the
+        /// framework recycles it when it ends.
         /// </summary>
         void PlaySFX(SoundEffect se)
         {
-            SoundEffectInstance sef = se.CreateInstance();
-            sef.Volume = 0.5f;
-            sef.Play();
+            se.Play(0.5f, 0, 0);
         }
 
         public override void Input()
@@ -625,22 +624,23 @@ namespace Lanralin.Game
             else if (t == (int)menuState.SelectLevelArena)
             {
                 // The difficulty regions reuse the three column regions of ModeSelect: Quick,
-                // Tough and Extreme from left to right.
+                // Tough and Extreme from left to right. As with the buttons, the voice for the
+                // chosen difficulty plays on that state's first Update frame.
                 if (bxGame.inputManager.IsPressed(0.1f, 0.2f, 0.275f, 0.5f))
                 {
                     SwitchState((int)menuState.QuickSelect);
-                    PlaySFX(sfxMenuQuick);
+                    PlaySFX(sfxMenuSelect);
                 }
                 else if (bxGame.inputManager.IsPressed(0.425f, 0.2f, 0.225f, 0.5f))
                 {
                     SwitchState((int)menuState.ToughSelect);
-                    PlaySFX(sfxMenuTough);
+                    PlaySFX(sfxMenuSelect);
                 }
                 else if (bxGame.inputManager.IsPressed(0.7f, 0.2f, 0.2f, 0.5f))
                 {
                     SwitchState((int)menuState.ExtremeSelect);
 
-                    PlaySFX(sfxMenuExtreme);
+                    PlaySFX(sfxMenuSelect);
                 }
 
                 if (bxGame.inputManager.IsNewButtonPress(Buttons.Back, null, out playerIndex))

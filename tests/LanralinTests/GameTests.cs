@@ -6,6 +6,8 @@ using Microsoft.Xna.Framework.Input;
 using Lanralin.Content;
 using Lanralin.Engine;
 using Lanralin.Game;
+using ProjectMercury;
+using ProjectMercury.Modifiers;
 using Xunit;
 
 namespace Lanralin.Tests
@@ -116,6 +118,10 @@ namespace Lanralin.Tests
             Assert.True(InState(Maze, 1, 2), "the countdown did not start");
             Assert.False(menu.IsActive);
             Assert.Equal("levels\\maze\\quick\\1", Level.txMap.Name);
+
+            // The bike's colour reaches its trail sparks as 0 to 1, as particle colours are.
+            Vector3 sparks = game.Run(() => ((ColourInterpolator2)GameFixture.Field<ParticleEffect>(Bike, "peTrail").Emitters[0].Modifiers[0]).InitialColour);
+            Assert.True(sparks.X <= 1 && sparks.Y <= 1 && sparks.Z <= 1 && sparks.Length() > 0, "spark colour " + sparks);
         }
 
         [Fact]
