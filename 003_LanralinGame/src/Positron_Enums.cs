@@ -70,9 +70,9 @@ namespace Lanralin.Game
         }
 
         /// <summary>
-        /// Entries are indexed by positronCameras and named after them. The lerp rate sets how fast the camera settles: the
-        /// first-person camera at .05 follows almost rigidly, while the crashed camera at .00025
-        /// drifts slowly.
+        /// Entries are indexed by positronCameras and named after them. The lerp rate sets how
+        /// fast the camera settles: the first-person camera at .05 follows almost rigidly, while
+        /// the crashed camera at .00025 drifts slowly.
         /// </summary>
         public static positronCamera[] cameras = new positronCamera[] {
             new positronCamera("crashed", -15, 40, 4,  .00025f, 15, 0, -4),

@@ -839,7 +839,8 @@ namespace Lanralin.Game
                     
                     bxGame.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
-                    // Each time's black shadow sits two pixels right of and below its coloured text.
+                    // Each time's black shadow sits two pixels right of and below its coloured
+                    // text.
                     bxGame.spriteBatch.DrawString(sfMicrogamma44, time2, v2TimePos + Vector2.One * 2, Color.Black, 0, sfMicrogamma44.MeasureString(time2)/2, 1f, SpriteEffects.None, 0f);
                     Color darkerColor = new Color(bikes[selectedBike].hsbColor.Color.ToVector3() * 0.6f);
                     bxGame.spriteBatch.DrawString(sfMicrogamma44, time2, v2TimePos, darkerColor, 0, sfMicrogamma44.MeasureString(time2) / 2, 1f, SpriteEffects.None, 0f);
